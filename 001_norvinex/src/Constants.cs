@@ -1,0 +1,22 @@
+using System;
+using Nest;
+
+namespace norvinex
+{
+    public static class Constants
+    {
+        public static ElasticClient client;
+        public static string index = "boxpointer2";
+        public static string GetTimestamp()
+        {
+            return DateTime.Now.ToString("yyyyMMddHHmmssffff");
+        }
+
+        public static String GetGuid()
+        {
+            Guid g = Guid.NewGuid();
+            String GuidString = g.ToString();
+            return GuidString;
+        }
+    }
+}
