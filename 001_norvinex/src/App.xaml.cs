@@ -35,28 +35,27 @@ namespace norvinex
         bool DoCredentialsExist();
     }
 
-    [ElasticsearchType(Name = "users")]
+    [ElasticsearchType(RelationName = "users")]
     public class User
     {
-        [String(Index = FieldIndexOption.NotAnalyzed)]
+        [Keyword]
         public string id { get; set; }
         public string name { get; set; }
-        [String(Index = FieldIndexOption.NotAnalyzed)]
+        [Keyword]
         public string email { get; set; }
         public string password { get; set; }
         public string repeatPassword { get; set; }
 
         public bool Save()
         {
-            var response = Constants.client.Index(this, p => p.OpType(OpType.Create).Index(Constants.index).Type("users").Id(id).Refresh(true));
+            var response = Constants.client.Index(this, p => p.OpType(OpType.Create).Index(Constants.usersIndex).Id(id).Refresh(Refresh.True));
             return response.IsValid;
         }
 
         public bool IsValid()
         {
             var searchResults = Constants.client.Search<User>(s => s
-                .Index(Constants.index)
-                .Type("users")
+                .Index(Constants.usersIndex)
                 .From(0)
                 .Size(10)
                 .Query(q =>
@@ -90,8 +89,7 @@ namespace norvinex
             ObservableCollection<Box> boxes = new ObservableCollection<Box>();
 
             var searchResults = Constants.client.Search<Box>(s => s
-                .Index(Constants.index)
-                .Type("boxes")
+                .Index(Constants.boxesIndex)
                 .From(0)
                 .Size(100)
                 .Query(q =>
@@ -101,7 +99,7 @@ namespace norvinex
                                 iq.Terms(o => o
                                     .Field(f => f.owner.id)
                                     .Terms(this.id) as TermsQueryDescriptor<Box>)
-                               )as QueryContainerDescriptor<Box>)
+                               ))
                 )
                 .Sort(ss => ss.Descending(p => p.lastUpdate))
             );
@@ -121,8 +119,7 @@ namespace norvinex
         {
             User user = new User();
             var searchResults = Constants.client.Search<User>(s => s
-                .Index(Constants.index)
-                .Type("users")
+                .Index(Constants.usersIndex)
                 .From(0)
                 .Size(10)
                 .Query(q =>
@@ -194,7 +191,7 @@ namespace norvinex
             }
         }
 
-        [String(Index = FieldIndexOption.NotAnalyzed)]
+        [Keyword]
         public static string lastScannedBoxID { get; set; }
         public static bool isEditing = false;
         public static bool goToThirdTab = false;
@@ -223,8 +220,9 @@ namespace norvinex
         {
             InitializeComponent();
 
-            var node = new Uri("http://search-node.example");
-            var nodeSettings = new ConnectionSettings(node)
+            var node = new Uri(Environment.GetEnvironmentVariable("NORVINEX_SEARCH_NODE") ?? "http://search-node.example");
+            // Documents go through Newtonsoft.Json, which honours the [JsonIgnore] getters of Box.
+            var nodeSettings = new ConnectionSettings(new SingleNodeConnectionPool(node), (builtin, values) => new JsonNetSourceSerializer())
             .DefaultIndex(Constants.index);
             var client = new ElasticClient(nodeSettings);
 

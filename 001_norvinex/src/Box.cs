@@ -3,14 +3,13 @@ using Nest;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using System.Linq;
-using Utils;
 
 namespace norvinex
 {
-	[ElasticsearchType(Name = "boxes")]
+	[ElasticsearchType(RelationName = "boxes")]
 	public class Box
 	{
-		[String(Index = FieldIndexOption.NotAnalyzed)]
+		[Keyword]
 		public string id { get; set; }
 
 		[Nested]
@@ -112,8 +111,7 @@ namespace norvinex
 			User response = new User();
 
 			var searchResponse = Constants.client.Search <Box>(s => s
-			                                                   .Index (Constants.index)
-			                                                   .Type ("boxes")
+			                                                   .Index(Constants.boxesIndex)
 			                                                   .From(0).Size(10)
 			                                                   .Query(q => q
 			       .Bool(x => x
@@ -133,7 +131,7 @@ namespace norvinex
 
 		public bool Delete()
 		{
-			var deleteResponse = Constants.client.Delete (new DeleteRequest (Constants.index, "boxes", this.id));
+			var deleteResponse = Constants.client.Delete (new DeleteRequest (Constants.boxesIndex, this.id));
 			return deleteResponse.IsValid;
 		}
 
@@ -141,10 +139,9 @@ namespace norvinex
 		{
 			var indexResponse = Constants.client.Index (this, p => p
 			                                            .OpType(Elasticsearch.Net.OpType.Create)
-			                                            .Index (Constants.index)
-			                                            .Type ("boxes")
+			                                            .Index(Constants.boxesIndex)
 			                                            .Id (this.id)
-			                                            .Refresh (true));
+			                                            .Refresh (Elasticsearch.Net.Refresh.True));
 
 			if (indexResponse.IsValid) {
 				App.context.removeFromBoxesToSave (this);
@@ -156,8 +153,7 @@ namespace norvinex
 		public bool Update()
 		{
 			var updateResponse = Constants.client.Update <Box, object>(new DocumentPath<Box>(this.id), descriptor => descriptor
-			                                                  .Index(Constants.index)
-			                                                  .Type ("boxes")
+			                                                  .Index(Constants.boxesIndex)
 			                                                           .Doc(new {
 				name = this.name,
 				expirationDate = this.expirationDate,
@@ -179,8 +175,7 @@ namespace norvinex
 		public bool Exists()
 		{
 			var searchResponse = Constants.client.Search<Box>(s => s
-			                                                  .Index(Constants.index)
-			                                                  .Type ("boxes")
+			                                                  .Index(Constants.boxesIndex)
 			                                                  .From(0).Size(10)
 			                                                  .Query(q => q
 			       .Bool(x => x

@@ -94,8 +94,11 @@ namespace norvinex
     }
     public class CustomCarouselView : CarouselView
     {
+        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
+
         public CustomCarouselView()
         {
+            CurrentItemChanged += (sender, e) => ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(e.CurrentItem, Position));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Nest;
-using Utils;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -65,8 +64,7 @@ namespace norvinex
 			List<User> response = new List<User>();
 
 			var searchResponse = Constants.client.Search <User>(s => s
-			                                                    .Index (Constants.index)
-			                                                    .Type ("users")
+			                                                    .Index(Constants.usersIndex)
 			                                                    .From(0).Size(10)
 			                                                    .Query(q => q
 			       .MatchAll()));

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
 using Nest;
 using Xamarin.Auth;
 using Plugin.Connectivity.Abstractions;
@@ -69,18 +70,20 @@ namespace norvinex
 			modifiedUser.id = App.context.GetCurrentUser().id;
 			modifiedUser.email = App.context.GetCurrentUser().email;
 			modifiedUser.name = nameEntry.Text;
-			modifiedUser.password = App.Hash(passwordEntry.Text);
-			modifiedUser.repeatPassword = App.Hash(repeatPasswordEntry.Text);
+			modifiedUser.password = passwordEntry.Text;
+			modifiedUser.repeatPassword = repeatPasswordEntry.Text;
 			bool detailsValid = AreDetailsValid(modifiedUser);
 			if (detailsValid == true)
 			{
+				modifiedUser.password = App.Hash(modifiedUser.password);
+				modifiedUser.repeatPassword = App.Hash(modifiedUser.repeatPassword);
 				SaveEditUser(modifiedUser);
 			}
 		}
 
 		/// <summary>
-		/// Empty input cannot pass the length check, because App.Hash is applied before validation
-		/// and the hash is what gets measured.
+		/// Measures what was typed; App.Hash is applied only once the details are valid, so empty
+		/// password fields change nothing.
 		/// </summary>
 		bool AreDetailsValid(User user)
 		{
@@ -88,7 +91,7 @@ namespace norvinex
 				!string.IsNullOrWhiteSpace(user.name) &&
 				!string.IsNullOrWhiteSpace(user.password) &&
 				user.password.Length > 2 &&
-				user.password.ToString() == user.repeatPassword.ToString();
+				user.password == user.repeatPassword;
 		}
 
 		public void SaveEditUser(User user)
@@ -96,10 +99,9 @@ namespace norvinex
 			// The document is indexed under the current user's id, so it replaces the stored user
 			// rather than adding a new one, and Refresh(true) makes the change searchable at once.
 			var indexResponse = Constants.client.Index<User>(user, p => p
-					.Index(Constants.index)
-					.Type("users") // specifying the index type
+					.Index(Constants.usersIndex)
 					.Id(App.context.GetCurrentUser().id) // associate a specific id with this document
-					.Refresh(true) // refresh the index so that it's immediately searchable
+					.Refresh(Elasticsearch.Net.Refresh.True) // refresh the index so that it's immediately searchable
 			);
 
 			if (indexResponse.IsValid)
@@ -164,7 +166,7 @@ namespace norvinex
 					});
 					// The user document is deleted even if some of the box deletions did not
 					// succeed.
-					var response = Constants.client.Delete<User>(user.id);
+					var response = Constants.client.Delete<User>(user.id, d => d.Index(Constants.usersIndex));
 				}
 				return t.Result;
 			});

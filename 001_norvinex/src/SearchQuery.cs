@@ -24,8 +24,7 @@ namespace norvinex
                 // ten hits per term come back, best score first.
                 ISearchResponse<Box> results = Constants.client.Search<Box>
                     (s => s
-                    .Index(Constants.index)
-                    .Type("boxes")
+                    .Index(Constants.boxesIndex)
                     .From(0)
                     .Size(10)
                     .Query(q => q

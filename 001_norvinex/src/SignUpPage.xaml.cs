@@ -116,8 +116,7 @@ namespace norvinex
 			}
 			// Check for uniquness
 			var response = Constants.client.Search<User>(s => s
-			                                             .Index(Constants.index)
-			                                             .Type("users")
+			                                             .Index(Constants.usersIndex)
 			                                             .From(0).Size(10)
 			                                             .Query(q => q
 			       .Term(p => p.email, emailEntry.Text)));
@@ -175,10 +174,9 @@ namespace norvinex
 			// create the user
 			var createResponse = Constants.client.Index (user, p => p
 			                                             .OpType(Elasticsearch.Net.OpType.Create)
-			                                             .Index (Constants.index)
-			                                             .Type ("users")
+			                                             .Index(Constants.usersIndex)
 			                                             .Id (newId)
-			                                             .Refresh (true));
+			                                             .Refresh (Elasticsearch.Net.Refresh.True));
 
 			if (createResponse.IsValid)
 			{

@@ -1,11 +1,9 @@
 using System;
 
 using Xamarin.Forms;
-using norvinex.Database;
 using Newtonsoft.Json;
 using norvinex.PCL;
 using Plugin.Settings;
-using norvinex.Resources;
 using Android.OS;
 using ZXing.Mobile;
 

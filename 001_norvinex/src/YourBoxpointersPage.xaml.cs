@@ -1,4 +1,3 @@
-using norvinex.Database;
 using System.ComponentModel;
 using Plugin.Notifications;
 using Xamarin.Forms;

@@ -4,14 +4,11 @@ using Plugin.CurrentActivity;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Xamarin.Auth;
 using ZXing.Net.Mobile.Forms.Android;
 using Android.Content.PM;
 using Xamarin.Forms.Platform.Android;
-using ZXing.Net.Mobile.Core;
 using Plugin.Notifications;
 
 namespace norvinex.Droid
@@ -23,7 +20,7 @@ namespace norvinex.Droid
 	[Activity(Label = "BoxPointer", Icon = "@drawable/icon", Theme = "@style/MyTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
 	public class MainActivity : FormsAppCompatActivity
 	{
-		public static Context AndroidContext { get; private set; }
+		public static Android.Content.Context AndroidContext { get; private set; }
 
 		protected override void OnCreate(Bundle bundle)
 		{

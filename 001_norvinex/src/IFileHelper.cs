@@ -1,0 +1,7 @@
+namespace norvinex
+{
+    public interface IFileHelper
+    {
+        string GetLocalFilePath(string filename);
+    }
+}

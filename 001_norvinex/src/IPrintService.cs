@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace norvinex
+{
+    public interface IPrintService
+    {
+        void Print(WebView viewToPrint);
+    }
+}
