@@ -73,6 +73,12 @@ namespace norvinex.Tests
         /// <summary>Back from AppPage, through the three onboarding cards, to the login page.</summary>
         public static readonly string[] ToLogin = { "tap backButton", "tap Button", "tap Button", "tap Button" };
 
+        /// <summary>The list row of a screen ("[n]" and its views) that shows text, or "".</summary>
+        public static string Row(string screen, string text)
+        {
+            return screen.Split("    [").Skip(1).FirstOrDefault(row => row.Contains('"' + text + '"')) ?? "";
+        }
+
         public static string[] LogIn(User user, string password = "secret")
         {
             return ToLogin.Concat(new[] { "type emailEntry " + user.email, "type passwordEntry " + password, "tap loginBtn" }).ToArray();

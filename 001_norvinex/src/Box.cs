@@ -48,14 +48,14 @@ namespace norvinex
 		[JsonIgnore]
 		public bool displayYellowClock {
 			get {
-				return expirationDate.DayOfYear == DateTime.Now.AddDays (1).DayOfYear && expirationDate.Year == DateTime.Now.Year;
+				return expirationDate.Date == DateTime.Today.AddDays (1);
 			}
 		}
 
 		[JsonIgnore]
 		public bool displayRedClock {
 			get {
-				return expirationDate.DayOfYear <= DateTime.Now.DayOfYear && expirationDate.Year == DateTime.Now.Year;
+				return expirationDate.Date <= DateTime.Today;
 			}
 		}
 

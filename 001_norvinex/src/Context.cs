@@ -97,6 +97,7 @@ namespace norvinex
             if (b != null)
             {
                 b.content = box.content;
+                b.expirationDate = box.expirationDate;
                 b.lastUpdate = box.lastUpdate;
                 b.location = box.location;
                 b.name = box.name;
