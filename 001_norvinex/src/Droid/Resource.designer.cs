@@ -7,7 +7,7 @@ namespace norvinex.Droid {
         
         public partial class Layout {
             
-            // 0x7f030000 and 0x7f030001, as aapt numbers Resources/layout/Tabbar.xml and Toolbar.xml.
+            // 0x7f030000 and 0x7f030001, as aapt numbers Resources/layout/tabbar.xml and toolbar.xml.
             public const int Tabbar = 2130903040;
             
             public const int Toolbar = 2130903041;
