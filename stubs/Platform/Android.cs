@@ -61,10 +61,6 @@ namespace Android.Runtime
     }
 }
 
-// Named by `using` lines in MainActivity; nothing from them is used.
-namespace Android.Views { internal static class Unused { } }
-namespace Android.Widget { internal static class Unused { } }
-
 namespace Android.Graphics
 {
     public static class BitmapFactory

@@ -23,9 +23,6 @@ namespace ZXing.Mobile
     }
 }
 
-// Named by a `using` line in MainActivity; nothing from it is used.
-namespace ZXing.Net.Mobile.Core { internal static class Unused { } }
-
 namespace ZXing.Net.Mobile.Forms
 {
     using ZXing.Mobile;
