@@ -1,7 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
-using SQLite;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace norvinex.Tests
@@ -11,7 +10,7 @@ namespace norvinex.Tests
         static string Notify(Box box) => " " + box.expirationDate.ToString("yyyy-MM-dd") + " 08:00 ";
 
         [Fact]
-        public void Home_lists_own_boxes_by_type_and_schedules_a_reminder_per_food_box()
+        public void Home_lists_own_boxes_by_type_and_keeps_a_reminder_per_food_box_until_the_box_is_deleted()
         {
             var user = Phone.SavedUser();
             var milk = Phone.SavedBox(user, "Milk", expires: DateTime.Today.AddDays(1));
@@ -20,7 +19,10 @@ namespace norvinex.Tests
             Phone.SavedBox(Phone.SavedUser("Bob"), "Beans");
             var phone = new Phone();
 
-            string output = phone.Run(Phone.LogIn(user).Append("tap otherTypeLabel").ToArray());
+            string output = phone.Run(Phone.LogIn(user).Concat(new[]
+            {
+                "tap otherTypeLabel", "back", "item boxList 0", "tap bottomButton", "tap findDeleteButton", "answer yes"
+            }).ToArray());
 
             string food = output.Substring(output.IndexOf("> tap loginBtn"));
             food = food.Substring(0, food.IndexOf("> tap otherTypeLabel"));
@@ -28,14 +30,21 @@ namespace norvinex.Tests
             Assert.Contains("boxList ListView 2 items", food);
             Assert.Contains("clock_yellow.png\n", Phone.Row(food, "Milk"));
             Assert.Contains("clock_yellow.png hidden", Phone.Row(food, "Rice"));
-            Assert.Contains(Notify(milk), food);
-            Assert.Contains(Notify(rice), food);
-            string storage = Phone.Last(output);
+            string milkId = Regex.Match(food, @"\[notify\] (\d+)" + Notify(milk)).Groups[1].Value;
+            string riceId = Regex.Match(food, @"\[notify\] (\d+)" + Notify(rice)).Groups[1].Value;
+            Assert.NotEqual("", milkId);
+            Assert.NotEqual("", riceId);
+            string storage = output.Substring(output.IndexOf("> tap otherTypeLabel"));
+            storage = storage.Substring(0, storage.IndexOf("> back"));
             Assert.Contains("[screen] HomePage \"Storage boxes\"", storage);
             Assert.Contains("boxList ListView 1 item", storage);
             Assert.Contains("\"Tools\"", storage);
-            using (var db = new SQLiteConnection(Path.Combine(phone.Folder, "BoxPointerSQLite.db3")))
-                Assert.Equal(new[] { milk.id, rice.id }.OrderBy(id => id), db.Table<LocalNotification>().ToList().Select(n => n.boxID).OrderBy(id => id));
+            string deleted = Phone.Last(output);
+            Assert.False(new Box { id = rice.id }.Exists());
+            Assert.Contains("[cancel] " + riceId + "\n", deleted);
+            Assert.DoesNotContain("[notify] " + riceId + " ", deleted);
+            Assert.Contains("[notify] " + milkId + Notify(milk), deleted);
+            Assert.Equal(new[] { milk.id + " " + milkId }, phone.Reminders().Select(n => n.boxID + " " + n.ID));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -103,6 +104,23 @@ namespace norvinex.Tests
         public static void StartApp()
         {
             Assert.True(app.Value);
+        }
+
+        /// <summary>The phone's reminder rows, read through the app's own App.Database on its folder.</summary>
+        public List<LocalNotification> Reminders()
+        {
+            StartApp();
+            string home = Environment.GetEnvironmentVariable("HOME"), documents = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+            Environment.SetEnvironmentVariable("HOME", Folder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Folder);
+            App.database = null;
+            try { return App.Database.GetNotificationsAsync().Result; }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", home);
+                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
+                App.database = null;
+            }
         }
 
         /// <summary>A new user on the node, saved as sign-up saves one.</summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using Xamarin.Forms;
 
 using Plugin.Connectivity;
+using Plugin.Notifications;
 
 namespace norvinex
 {
@@ -49,7 +50,8 @@ namespace norvinex
 
 		/// <summary>
 		/// Online, pending changes go out and the server's boxes come in before the list is shown;
-		/// then each own food box gets its reminder, whose row in App.Database gives its id.
+		/// then each own food box gets its reminder, whose row in App.Database gives its id, and the
+		/// rows of boxes that are gone (deleted, or another user's) are cancelled and removed.
 		/// </summary>
 		protected override async void OnAppearing()
 		{
@@ -60,15 +62,18 @@ namespace norvinex
 
 			ShowBoxes(OwnBoxes());
 
+			await App.Database.SetAllToExpiredAsync();
 			foreach (Box box in App.context.GetAllOwnBoxes().Where(b => b.typeOfBox == Box.BoxType.Food).ToList())
 			{
-				LocalNotification notification = await App.Database.GetNotificationAsync(box.id);
-				if (notification == null)
-				{
-					notification = new LocalNotification { boxID = box.id, isValid = true };
-					await App.Database.SaveNotificationAsync(notification);
-				}
+				LocalNotification notification = await App.Database.GetNotificationAsync(box.id) ?? new LocalNotification { boxID = box.id };
+				notification.isValid = true;
+				await App.Database.SaveNotificationAsync(notification);
 				LocalNotificationsHelper.setNotificationForBox(box, notification);
+			}
+			foreach (LocalNotification notification in (await App.Database.GetNotificationsAsync()).Where(n => !n.isValid))
+			{
+				await CrossNotifications.Current.Cancel(notification.ID);
+				await App.Database.DeleteNotificationAsync(notification);
 			}
 		}
 
