@@ -18,7 +18,7 @@ namespace norvinex.Droid
             var html = ((HtmlWebViewSource)viewToPrint.Source).Html;
 
             var webView = new Android.Webkit.WebView(Forms.Context);
-            webView.LoadDataWithBaseURL(null, html, "text/html", "UTF-8", null);
+            webView.LoadDataWithBaseURL("file:///android_asset/", html, "text/html", "UTF-8", null);
 
             var printManager = (PrintManager)Forms.Context.GetSystemService(Android.Content.Context.PrintService);
             printManager.Print(App.AppName, webView.CreatePrintDocumentAdapter(App.AppName), null);
