@@ -33,7 +33,7 @@ namespace norvinex.Tests
         static bool Stored(string email, string password) => new User { email = email, password = App.Hash(password) }.IsValid();
 
         [Fact]
-        public void A_saved_session_comes_back_at_start_and_its_pending_box_is_stored()
+        public void A_saved_session_comes_back_at_start_and_its_pending_box_is_stored_once_the_node_is_reached()
         {
             var user = Phone.SavedUser();
             var box = new Box { id = Guid.NewGuid().ToString(), owner = user, name = "Kept", typeOfBox = Box.BoxType.Food,
@@ -44,6 +44,9 @@ namespace norvinex.Tests
             string file = Path.Combine(phone.Folder, "context.txt");
             File.WriteAllText(file, JsonConvert.SerializeObject(session));
 
+            phone.Node = Phone.Unreachable;
+            phone.Run();
+            phone.Node = null;
             phone.Run();
 
             Assert.Equal(new[] { box.id }, user.GetBoxes().Select(b => b.id));
@@ -54,7 +57,7 @@ namespace norvinex.Tests
         }
 
         [Fact]
-        public void AppPage_opens_the_store_link_and_goes_home_with_stored_valid_credentials()
+        public void AppPage_opens_the_store_link_and_goes_home_with_stored_credentials_even_when_the_node_is_unreachable()
         {
             var user = Phone.SavedUser();
             var phone = new Phone();
@@ -64,6 +67,8 @@ namespace norvinex.Tests
 
             Assert.Matches(@"\[open\] https://\S+/store/apps/details\?id=\S+", steps[1]);
             Assert.Contains(Home, steps[2]);
+            phone.Node = Phone.Unreachable;
+            Assert.Contains(Home, Phone.Last(phone.Run("tap backButton")));
         }
 
         [Fact]
@@ -79,11 +84,13 @@ namespace norvinex.Tests
             }
             Assert.Contains("[screen] LoginPage", steps[4]);
             Assert.Contains("[back] nothing to go back to", steps[5]);
-            Assert.Contains("[screen] LoginPage", Phone.Last(phone.Run("tap backButton")));
+            var again = Steps(phone.Run("tap backButton", "back"));
+            Assert.Contains("[screen] LoginPage", again[1]);
+            Assert.Contains("[screen] AppPage", again[2]);
         }
 
         [Fact]
-        public void Log_in_refuses_a_wrong_password_and_no_network_then_goes_home()
+        public void Log_in_refuses_a_wrong_password_no_network_and_an_empty_email_then_goes_home()
         {
             var user = Phone.SavedUser();
             var login = Phone.LogIn(user, "wrong");
@@ -97,6 +104,10 @@ namespace norvinex.Tests
             Assert.Contains("[vibrate]", steps[n + 4]);
             Assert.Contains("[alert] " + Text("noInternetAlertTitle"), steps[n + 4]);
             Assert.Contains(Home, steps[n + 8]);
+            // On a node of its own, the one user's password with no email at all.
+            var alone = new Phone { Node = Phone.NewNode() };
+            string output = alone.Run(Then(ToTerms(NewEmail()), "tap checkbox", "tap openProfile", "tap profileButton", "tap logoutButton", "type passwordEntry abcd", "tap loginBtn"));
+            Assert.Contains("[alert] " + Text("wrongCredentialsAlertTitle"), Phone.Last(output));
         }
 
         [Fact]

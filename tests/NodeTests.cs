@@ -16,6 +16,7 @@ namespace norvinex.Tests
 
             Assert.True(new User { email = user.email, password = App.Hash("secret") }.IsValid());
             Assert.False(new User { email = user.email, password = App.Hash("wrong") }.IsValid());
+            Assert.True(new User { email = user.email, password = new User().Hash("secret") }.IsValid());
             Assert.False(user.Save());
         }
 
@@ -54,10 +55,11 @@ namespace norvinex.Tests
         }
 
         [Fact]
-        public void Update_and_Delete_act_on_the_stored_box()
+        public void GetOwner_Update_and_Delete_act_on_the_stored_box()
         {
             var user = Phone.SavedUser();
             var box = Phone.SavedBox(user, "Jam");
+            Assert.Equal(user.id, new Box { id = box.id }.GetOwner().id);
 
             box.name = "Marmalade";
             box.location = "Attic";

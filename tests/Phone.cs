@@ -18,16 +18,27 @@ namespace norvinex.Tests
     /// </summary>
     public sealed class Phone
     {
-        static readonly Lazy<SearchNode> node = new Lazy<SearchNode>(() =>
+        static int FreePort()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
             int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return SearchNode.Start(port);
-        });
+            return port;
+        }
+
+        static readonly Lazy<SearchNode> node = new Lazy<SearchNode>(() => SearchNode.Start(FreePort()));
 
         public static string NodeUrl => node.Value.Url.TrimEnd('/');
+
+        /// <summary>A free loopback port's address, where no node answers.</summary>
+        public static string Unreachable => "http://127.0.0.1:" + FreePort();
+
+        /// <summary>A new, empty search node of its own.</summary>
+        public static string NewNode() => SearchNode.Start(FreePort()).Url.TrimEnd('/');
+
+        /// <summary>The node this phone's next starts reach; null: the shared one.</summary>
+        public string Node { get; set; }
 
         public string Folder { get; } = NewFolder();
 
@@ -49,7 +60,7 @@ namespace norvinex.Tests
             };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Launcher.dll"));
             start.ArgumentList.Add(Folder);
-            start.Environment["NORVINEX_SEARCH_NODE"] = NodeUrl;
+            start.Environment["NORVINEX_SEARCH_NODE"] = Node ?? NodeUrl;
             start.Environment["NORVINEX_RESET_SERVICE"] = NodeUrl;
             using (var launcher = Process.Start(start))
             {

@@ -36,7 +36,7 @@ namespace norvinex.Tests
         }
 
         [Fact]
-        public void Logout_forgets_the_credentials_and_shows_login()
+        public void Logout_forgets_the_credentials_and_shows_login_also_at_the_next_start()
         {
             var user = Phone.SavedUser();
             var phone = new Phone();
@@ -45,6 +45,7 @@ namespace norvinex.Tests
 
             Assert.Contains("[screen] LoginPage", Phone.Last(output));
             Assert.DoesNotContain(user.email, File.ReadAllText(Path.Combine(phone.Folder, "accounts.json")));
+            Assert.Contains("[screen] LoginPage", Phone.Last(phone.Run("tap backButton")));
         }
 
         [Fact]

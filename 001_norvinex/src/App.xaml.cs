@@ -54,6 +54,8 @@ namespace norvinex
 
         public bool IsValid()
         {
+            // Verbatim sends the term even for an empty email, which then matches no user
+            // instead of being dropped into a search of all users.
             var searchResults = Constants.client.Search<User>(s => s
                 .Index(Constants.usersIndex)
                 .From(0)
@@ -61,7 +63,7 @@ namespace norvinex
                 .Query(q =>
                     q.Bool(x =>
                         x.Must(y => y
-                            .Term(o => o.Field("email").Value(email))
+                            .Term(o => o.Field("email").Value(email).Verbatim())
                         )
                     )
                 )
@@ -125,7 +127,7 @@ namespace norvinex
                 .Query(q =>
                     q.Bool(x =>
                         x.Must(y => y
-                            .Term(o => o.Field("email").Value(this.email))
+                            .Term(o => o.Field("email").Value(this.email).Verbatim())
                         )
                     )
                 )
@@ -153,7 +155,7 @@ namespace norvinex
             {
                 hash = sha.ComputeHash(encodedPassword);
             }
-            return Convert.ToBase64String(hash);
+            return BitConverter.ToString(hash).Replace("-", "").ToLower();
         }
     }
 
@@ -220,7 +222,7 @@ namespace norvinex
         {
             InitializeComponent();
 
-            var node = new Uri(Environment.GetEnvironmentVariable("NORVINEX_SEARCH_NODE") ?? "http://search-node.example");
+            var node = new Uri(Environment.GetEnvironmentVariable("NORVINEX_SEARCH_NODE") ?? "https://search-node.example");
             // Documents go through Newtonsoft.Json, which honours the [JsonIgnore] getters of Box.
             var nodeSettings = new ConnectionSettings(new SingleNodeConnectionPool(node), (builtin, values) => new JsonNetSourceSerializer())
             .DefaultIndex(Constants.index);

@@ -67,9 +67,11 @@ namespace norvinex
 						// it and Back returns to login.
 						await Navigation.PushAsync(new LoginPage());
 	                    var credservice = DependencyService.Get<ICredentialsService>();
-	                    // A null context means there is no loaded session, so the stored
-	                    // credentials decide between home and login.
-	                    if (context == null)
+	                    // App.context is read here, since OnStart loads the saved session after this
+	                    // page is made. With no loaded session, or none that stored credentials still
+	                    // back (logout deletes them), the stored credentials decide between home and
+	                    // login.
+	                    if (App.context == null || !credservice.DoCredentialsExist())
 	                    {
 	                        if (credservice.DoCredentialsExist())
 	                        {
@@ -78,15 +80,16 @@ namespace norvinex
 	                            newUser.password = credservice.Password;
 	                            if (newUser.IsValid())
 	                                await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
-	                            else
-	                                await Navigation.PushAsync(new LoginPage());
 	                        }
-	                        else
-	                            await Navigation.PushAsync(new LoginPage());
 	                    }
 	                    else
 	                        await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
-					} catch { await Navigation.PushAsync(new LoginPage()); }
+					} catch
+					{
+						// Login is pushed only if the first push did not get there.
+						if (!(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1] is LoginPage))
+							await Navigation.PushAsync(new LoginPage());
+					}
 
 				}
 			};

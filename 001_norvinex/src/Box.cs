@@ -122,7 +122,7 @@ namespace norvinex
 			{
 				foreach (var item in searchResponse.Hits)
 				{
-					this.owner = item.Source.owner;
+					this.owner = response = item.Source.owner;
 				}
 			}
 
@@ -219,6 +219,7 @@ namespace norvinex
 			if(App.context.GetCurrentUser().id.Equals(this.owner.id))
 			{
 				App.context.AddOwnBox(this);
+				return true;
 			}
 			return false;
 		}
@@ -228,6 +229,7 @@ namespace norvinex
 			if(App.context.GetCurrentUser().id.Equals(this.owner.id))
 			{
 				App.context.UpdateOwnBox(this);
+				return true;
 			}
 			return false;
 		}

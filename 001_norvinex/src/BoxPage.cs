@@ -391,7 +391,9 @@ namespace norvinex
 
                             var memoryStream = new System.IO.MemoryStream();
 
-                            CopyStream(mediaFile.GetStream(), memoryStream);
+                            using (mediaFile)
+                            using (var photoStream = mediaFile.GetStream())
+                                CopyStream(photoStream, memoryStream);
 
                             byte[] imageData = memoryStream.ToArray();
                             // Every photo is scaled to a 64×64 JPEG before base64 encoding, so
@@ -699,6 +701,8 @@ namespace norvinex
                 // Quality 100 is the highest JPEG quality; the small size comes from the 64×64
                 // scaling, not from compression.
                 resizedImage.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, ms);
+                originalImage.Recycle();
+                resizedImage.Recycle();
                 return ms.ToArray();
             }
         }

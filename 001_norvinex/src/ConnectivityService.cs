@@ -11,7 +11,9 @@ namespace norvinex
     {
         /// <summary>
         /// Order matters: deletions go first so a later refresh does not bring back removed boxes.
-        /// The final refresh clears the save queue. Returns false when there is no session.
+        /// The final refresh clears the save queue, so it runs only when every upload succeeded;
+        /// otherwise the failed boxes stay queued and the local boxes as they are, for the next
+        /// sync. Returns false when there is no session.
         /// </summary>
         public bool UpdateDatabase()
         {
@@ -19,26 +21,31 @@ namespace norvinex
             {
                 RemoveDeletedBoxes();
                 Task.Delay(75).Wait();
-                UpdateBoxes();
-                UpToDate();
+                if (UpdateBoxes())
+                    UpToDate();
                 App.context.saveContextToFile();
                 return true;
             }
             return false;
         }
 
-        public void UpdateBoxes()
+        /// <summary>
+        /// Returns false when a box's upload failed.
+        /// </summary>
+        public bool UpdateBoxes()
         {
-            DateTime onlineDate = new DateTime();
-            DateTime offlineDate = new DateTime();
+            bool allSaved = true;
             // Iterates a copy, since saving can change the context's queue during the loop.
             List<Box> boxesList = App.context.getBoxesToSave().ToList();
 
             foreach (Box box in boxesList)
             {
+                DateTime onlineDate = new DateTime();
+                DateTime offlineDate = new DateTime();
                 if (box.Exists())
                 {
-                    // Checks the current box, not the loop's box.
+                    // Exists() has just made the node's copy of this box the current box, so this
+                    // checks who owns the box on the node.
                     if (App.context.GetCurrentBox().IsAccessible())
                     {
                         //Compare the time of last action on this box on database with the current time of last update
@@ -56,6 +63,7 @@ namespace norvinex
                         if (DateTime.Compare(onlineDate, offlineDate) < 0)
                         {
                             box.isSaved = box.Update();
+                            allSaved &= box.isSaved;
                         }
                     }
                     else
@@ -81,10 +89,12 @@ namespace norvinex
                 {
                     // A box the server does not know yet is created instead of updated.
                     box.isSaved = box.Save();
+                    allSaved &= box.isSaved;
                     Console.WriteLine(box.name + " is saved now " + box.isSaved);
                 }
 
             }
+            return allSaved;
         }
 
         public void RemoveDeletedBoxes()

@@ -21,7 +21,7 @@ namespace norvinex
 			var lang = cultureInfo.TwoLetterISOLanguageName;
 		    // The address is escaped so characters like '+' or '&' in it cannot split or change
 		    // the query; a null entry becomes an empty mail parameter.
-		    string url = (Environment.GetEnvironmentVariable("NORVINEX_RESET_SERVICE") ?? "http://reset-service.example") + "/reset.php?mail=" + Uri.EscapeDataString(mail ?? "");
+		    string url = (Environment.GetEnvironmentVariable("NORVINEX_RESET_SERVICE") ?? "https://reset-service.example") + "/reset.php?mail=" + Uri.EscapeDataString(mail ?? "");
 		    // Only these four languages are sent; any other culture omits lang and leaves the
 		    // choice to the service.
 		    if (lang.Equals("da") || lang.Equals("de") || lang.Equals("pl") || lang.Equals("fr"))

@@ -89,14 +89,16 @@ namespace norvinex
                 password = App.Hash(passwordEntry.Text)
             };
 
+            // Stored credentials are replaced only by ones that log in.
+            bool isValid = user.IsValid();
             ICredentialsService service = DependencyService.Get<ICredentialsService>();
-            if (service.DoCredentialsExist())
+            if (isValid && service.DoCredentialsExist())
             {
                 service.DeleteCredentials();
             }
-            service.SaveCredentials(user.email, user.password);
+            if (isValid)
+                service.SaveCredentials(user.email, user.password);
 
-            bool isValid = user.IsValid();
             return isValid;
         }
     }

@@ -117,7 +117,10 @@ namespace norvinex
 				}
 			}
 			else
+			{
 				Console.WriteLine(indexResponse);
+				DisplayAlert(DependencyService.Get<ILocalization>().GetTranslatedText("error"), DependencyService.Get<ILocalization>().GetTranslatedText("noInternetAlertMessage"), DependencyService.Get<ILocalization>().GetTranslatedText("ok"));
+			}
 		}
 
 		/// <summary>

@@ -98,6 +98,9 @@ namespace Android.Graphics
                 return true;
             }
         }
+
+        // Frees the pixels, as Android's Recycle() does.
+        public void Recycle() => Pixels.Dispose();
     }
 }
 

@@ -172,11 +172,13 @@ namespace Plugin.Media.Abstractions
         public string Name { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path) { Path = path; }
         public string Path { get; }
         public Stream GetStream() => File.OpenRead(Path);
+        // Each GetStream() is a stream of its own, which its caller closes; the photo file stays.
+        public void Dispose() { }
     }
 }
 
