@@ -175,20 +175,11 @@ namespace norvinex.Tests
         [Fact]
         public void GeneralSettings_is_empty_until_set_then_keeps_its_value_across_a_new_start()
         {
-            Phone.StartApp();
             var phone = new Phone();
-            void OnThatDevice(Action act)
-            {
-                string home = Environment.GetEnvironmentVariable("HOME"), documents = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-                Environment.SetEnvironmentVariable("HOME", phone.Folder);
-                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", phone.Folder);
-                try { act(); }
-                finally { Environment.SetEnvironmentVariable("HOME", home); Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents); }
-            }
 
-            OnThatDevice(() => { Assert.Equal("", GeneralSettings.GeneralSettings); GeneralSettings.GeneralSettings = "large text"; });
+            phone.OnThisDevice(() => { Assert.Equal("", GeneralSettings.GeneralSettings); GeneralSettings.GeneralSettings = "large text"; });
             phone.Run(Phone.ToLogin);   // a new start on that device, which stores its own settings too
-            OnThatDevice(() => Assert.Equal("large text", GeneralSettings.GeneralSettings));
+            phone.OnThisDevice(() => Assert.Equal("large text", GeneralSettings.GeneralSettings));
         }
     }
 }

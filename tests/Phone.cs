@@ -117,21 +117,32 @@ namespace norvinex.Tests
             Assert.True(app.Value);
         }
 
-        /// <summary>The phone's reminder rows, read through the app's own App.Database on its folder.</summary>
-        public List<LocalNotification> Reminders()
+        /// <summary>Runs act with the in-process app's Personal folder pointed at this phone's folder.</summary>
+        public void OnThisDevice(Action act)
         {
             StartApp();
             string home = Environment.GetEnvironmentVariable("HOME"), documents = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
             Environment.SetEnvironmentVariable("HOME", Folder);
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Folder);
-            App.database = null;
-            try { return App.Database.GetNotificationsAsync().Result; }
+            try { act(); }
             finally
             {
                 Environment.SetEnvironmentVariable("HOME", home);
                 Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
-                App.database = null;
             }
+        }
+
+        /// <summary>The phone's reminder rows, read through the app's own App.Database on its folder.</summary>
+        public List<LocalNotification> Reminders()
+        {
+            List<LocalNotification> rows = null;
+            OnThisDevice(() =>
+            {
+                App.database = null;
+                try { rows = App.Database.GetNotificationsAsync().Result; }
+                finally { App.database = null; }
+            });
+            return rows;
         }
 
         /// <summary>A new user on the node, saved as sign-up saves one.</summary>

@@ -67,13 +67,14 @@ namespace norvinex
 						// it and Back returns to login.
 						await Navigation.PushAsync(new LoginPage());
 	                    var credservice = DependencyService.Get<ICredentialsService>();
-	                    // App.context is read here, since OnStart loads the saved session after this
-	                    // page is made. With no loaded session, or none that stored credentials still
-	                    // back (logout deletes them), the stored credentials decide between home and
-	                    // login.
-	                    if (App.context == null || !credservice.DoCredentialsExist())
+	                    // Only stored credentials lead home (logout deletes them): straight away with a
+	                    // session that OnStart loaded, which is why App.context is read here and not
+	                    // when this page was made; else once the node accepts them.
+	                    if (credservice.DoCredentialsExist())
 	                    {
-	                        if (credservice.DoCredentialsExist())
+	                        if (App.context != null)
+	                            await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
+	                        else
 	                        {
 	                            var newUser = new User();
 	                            newUser.email = credservice.UserName;
@@ -82,8 +83,6 @@ namespace norvinex
 	                                await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
 	                        }
 	                    }
-	                    else
-	                        await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
 					} catch
 					{
 						// Login is pushed only if the first push did not get there.

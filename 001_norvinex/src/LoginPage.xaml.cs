@@ -91,14 +91,15 @@ namespace norvinex
 
             // Stored credentials are replaced only by ones that log in.
             bool isValid = user.IsValid();
-            ICredentialsService service = DependencyService.Get<ICredentialsService>();
-            if (isValid && service.DoCredentialsExist())
-            {
-                service.DeleteCredentials();
-            }
             if (isValid)
+            {
+                ICredentialsService service = DependencyService.Get<ICredentialsService>();
+                if (service.DoCredentialsExist())
+                {
+                    service.DeleteCredentials();
+                }
                 service.SaveCredentials(user.email, user.password);
-
+            }
             return isValid;
         }
     }
