@@ -144,19 +144,19 @@ namespace norvinex.Tests
 
             string output = phone.Run(Phone.LogIn(user).Concat(new[]
             {
-                "item boxList 0", "tap bottomButton", "photo " + png, "item listy 0", "answer yes",
-                "photo " + jpg, "item listy 1", "answer yes", "tap bottomButton", "screen",
-                "tap bottomButton", "item listy 1", "answer yes", "tap bottomButton"
+                "item boxList 0", "tap bottomButton", "photo " + png, "item photosList 0", "answer yes",
+                "photo " + jpg, "item photosList 1", "answer yes", "tap bottomButton", "screen",
+                "tap bottomButton", "item photosList 1", "answer yes", "tap bottomButton"
             }).ToArray());
 
             string info = output.Substring(output.IndexOf("> screen"));
-            Assert.Contains("listy FlowListView 2 items", info.Substring(0, info.IndexOf("> tap")));
+            Assert.Contains("photosList FlowListView 2 items", info.Substring(0, info.IndexOf("> tap")));
             Assert.Contains("[alert] Delete photo", output);
             var stored = OnNode(user, box.id);
             Assert.Empty(stored.images);
             using (var codec = SKCodec.Create(new MemoryStream(Convert.FromBase64String(stored.thumbnailSource))))
                 Assert.Equal((SKEncodedImageFormat.Jpeg, 64, 64), (codec.EncodedFormat, codec.Info.Width, codec.Info.Height));
-            Assert.Contains("listy FlowListView 1 item", Phone.Last(output));
+            Assert.Contains("photosList FlowListView 1 item", Phone.Last(output));
         }
 
         [Fact]

@@ -48,9 +48,9 @@ namespace norvinex
 
 
 
-			var tabHome = new TapGestureRecognizer();
-			backButton.GestureRecognizers.Add(tabHome);
-			tabHome.Tapped += async (object sender, System.EventArgs e) =>
+			var tapBack = new TapGestureRecognizer();
+			backButton.GestureRecognizers.Add(tapBack);
+			tapBack.Tapped += async (object sender, System.EventArgs e) =>
 			{
 				Console.WriteLine("Going back to app");
 				Console.WriteLine("Is first use: " + IsFirstUse);

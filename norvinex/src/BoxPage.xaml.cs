@@ -269,13 +269,13 @@ namespace norvinex
                     }
                 }
 
-                listy.FlowItemsSource = images;
+                photosList.FlowItemsSource = images;
                 // One column per tile puts all photos in a single row. OnSizeAllocated later swaps
                 // this for a count based on screen width.
-                listy.FlowColumnCount = images.Count;
+                photosList.FlowColumnCount = images.Count;
                 // Tapping a tile either adds a photo (add tile) or offers to delete it; see
                 // AddPhotoToBox.
-                listy.FlowItemTapped += async (sender, e) => {
+                photosList.FlowItemTapped += async (sender, e) => {
                     await AddPhotoToBox(e.Item);
                 };
         }
@@ -428,7 +428,7 @@ namespace norvinex
 
                             images.Add(new ImageResource { Width = 24, Height = 24, Source = "add_photo.jpg" });
 
-                            listy.FlowItemsSource = images;
+                            photosList.FlowItemsSource = images;
 
                         });
                     }
@@ -566,18 +566,17 @@ namespace norvinex
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            listy.FlowColumnCount = CalculateN();
+            photosList.FlowColumnCount = CalculateColumnCount();
         }
 
-        int CalculateN()
+        int CalculateColumnCount()
         {
-            var pw = Application.Current.MainPage.Width;
+            var pageWidth = Application.Current.MainPage.Width;
             // Usable width after the fixed side space; each column then needs 60 units. For
             // example, a width of 416 gives (416 - 56) / 60 = 6 columns. A narrow screen can give
             // 0 or less.
-            double remainingSpace = pw - 56; //56 is the image size(32) and the margin(12) on both sides
-            int j = (int)(remainingSpace / 60); //image size and margin
-            return j;
+            double remainingSpace = pageWidth - 56; //56 is the image size(32) and the margin(12) on both sides
+            return (int)(remainingSpace / 60); //image size and margin
         }
 
         public void FindBoxQR(object sender, EventArgs e)

@@ -153,8 +153,8 @@ namespace norvinex
         {
             var json = JsonConvert.SerializeObject(App.context);
 
-            var sdcard = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            var filePath = Path.Combine(sdcard, "context.txt");
+            var personalFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            var filePath = Path.Combine(personalFolder, "context.txt");
             using (var fs = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite))
             using (var sw = new StreamWriter(fs))
             {

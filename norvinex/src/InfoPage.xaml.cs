@@ -22,18 +22,18 @@ namespace norvinex
 			emailAndPhoneLabel.Text = DependencyService.Get<ILocalization>().GetTranslatedText("contactInfoEmailAndPhone");
 			backButton.Text = "← " + DependencyService.Get<ILocalization>().GetTranslatedText("back");
 
-			var tabOpenLink = new TapGestureRecognizer();
-			linkLabel.GestureRecognizers.Add(tabOpenLink);
-			tabOpenLink.Tapped += (object sender, System.EventArgs e) =>
+			var tapOpenLink = new TapGestureRecognizer();
+			linkLabel.GestureRecognizers.Add(tapOpenLink);
+			tapOpenLink.Tapped += (object sender, System.EventArgs e) =>
 			{
 				// This is the target the link label points to, and the label text above is kept in
 				// step with it.
 				Device.OpenUri(new Uri("https://vendor-site.example"));
 			};
 
-			var tabHome = new TapGestureRecognizer();
-			backButton.GestureRecognizers.Add(tabHome);
-			tabHome.Tapped += async (object sender, System.EventArgs e) =>
+			var tapBack = new TapGestureRecognizer();
+			backButton.GestureRecognizers.Add(tapBack);
+			tapBack.Tapped += async (object sender, System.EventArgs e) =>
 			{
 				await Navigation.PopAsync();
 			};

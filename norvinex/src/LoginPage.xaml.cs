@@ -48,7 +48,7 @@ namespace norvinex
 
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    bool logged = _OnLoginButtonClicked();
+                    bool logged = LogIn();
                     if (logged)
                     {
                         await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
@@ -81,7 +81,7 @@ namespace norvinex
             await Navigation.PushAsync(new ForgotPasswordPage());
         }
 
-        private bool _OnLoginButtonClicked()
+        private bool LogIn()
         {
             User user = new User()
             {
