@@ -100,7 +100,7 @@ namespace norvinex
                         .Query(iq =>
                                 iq.Terms(o => o
                                     .Field(f => f.owner.id)
-                                    .Terms(this.id) as TermsQueryDescriptor<Box>)
+                                    .Terms(this.id))
                                ))
                 )
                 .Sort(ss => ss.Descending(p => p.lastUpdate))
@@ -109,9 +109,7 @@ namespace norvinex
             {
                 foreach (var hit in searchResults.Hits)
                 {
-                    Box newBox = new Box();
-                    newBox = hit.Source;
-                    boxes.Add(newBox);
+                    boxes.Add(hit.Source);
                 }
             }
             return boxes;

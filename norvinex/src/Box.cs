@@ -91,8 +91,7 @@ namespace norvinex
 				if (string.IsNullOrEmpty (this.thumbnailSource))
 					return null;
 
-				Xamarin.Forms.ImageSource source = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String (this.thumbnailSource)));
-				return source;
+				return Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String (this.thumbnailSource)));
 			}
 		}
 
@@ -188,9 +187,7 @@ namespace norvinex
 				{
 					if (item.Source.isActive)
 					{
-						Box newBox = new Box();
-						newBox = item.Source;
-						newBox.SetToCurrent ();
+						item.Source.SetToCurrent ();
 						return true;
 					}
 				}

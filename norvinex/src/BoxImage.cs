@@ -15,8 +15,7 @@ namespace norvinex
 				public ImageSource sourceXamarin {
 						get {
 							if (_imageSource == null) {
-								ImageSource source = ImageSource.FromStream (() => new System.IO.MemoryStream (Convert.FromBase64String (this.source)));
-								_imageSource = source;
+								_imageSource = ImageSource.FromStream (() => new System.IO.MemoryStream (Convert.FromBase64String (this.source)));
 							}
 							return _imageSource;
 						}

@@ -348,9 +348,6 @@ namespace norvinex
 
             if (resource.Source is FileImageSource)
             {
-                var source = (FileImageSource)resource.Source;
-                var sourceAsString = source.File;
-
                 await DisplayAlert(DependencyService.Get<ILocalization>().GetTranslatedText("saveNewBoxPagePhotoAlertTitle"),
                                        DependencyService.Get<ILocalization>().GetTranslatedText("saveNewBoxPagePhotoAlertMessage"),
                       DependencyService.Get<ILocalization>().GetTranslatedText("yes"), DependencyService.Get<ILocalization>().GetTranslatedText("no")).ContinueWith(t =>

@@ -17,9 +17,7 @@ namespace norvinex
 
         public static String GetGuid()
         {
-            Guid g = Guid.NewGuid();
-            String GuidString = g.ToString();
-            return GuidString;
+            return Guid.NewGuid().ToString();
         }
     }
 }

@@ -17,8 +17,7 @@ namespace norvinex
 	{
 		async Task<bool> ResetPass(String mail)
 		{
-			var cultureInfo = CultureInfo.CurrentCulture;
-			var lang = cultureInfo.TwoLetterISOLanguageName;
+			var lang = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
 		    // The address is escaped so characters like '+' or '&' in it cannot split or change
 		    // the query; a null entry becomes an empty mail parameter.
 		    string url = (Environment.GetEnvironmentVariable("NORVINEX_RESET_SERVICE") ?? "https://reset-service.example") + "/reset.php?mail=" + Uri.EscapeDataString(mail ?? "");
@@ -29,7 +28,7 @@ namespace norvinex
 		        url = url + "&lang=" + lang;
 		    }
 
-		    var request = (HttpWebRequest)WebRequest.Create(new Uri(url));
+		    var request = WebRequest.Create(new Uri(url));
 			request.ContentType = "application/json";
 			request.Method = "GET";
 			// GetResponseAsync throws WebException for error status codes, so the false branch
@@ -70,8 +69,7 @@ namespace norvinex
 			{
 				// A false result shows no alert and keeps the page open; only WebException is
 				// caught, so other exceptions escape this async void handler.
-				bool response = await ResetPass(emailEntry.Text);
-				if (response)
+				if (await ResetPass(emailEntry.Text))
 				{
 				    title = DependencyService.Get<ILocalization>().GetTranslatedText("loginPageResetPasswordSuccessAlertTitle");
 				    message = DependencyService.Get<ILocalization>().GetTranslatedText("loginPageResetPasswordSuccessAlertMessage"); 

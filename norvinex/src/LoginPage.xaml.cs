@@ -48,8 +48,7 @@ namespace norvinex
 
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    bool logged = LogIn();
-                    if (logged)
+                    if (LogIn())
                     {
                         await Navigation.PushAsync(new HomePage(Box.BoxType.Food));
                     }

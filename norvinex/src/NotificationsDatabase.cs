@@ -20,8 +20,7 @@ namespace norvinex
         }
         public async Task<List<LocalNotification>> GetNotificationsAsync()
         {
-            List<LocalNotification> t = await database.Table<LocalNotification>().ToListAsync();
-            return t;
+            return await database.Table<LocalNotification>().ToListAsync();
   
         }
 
@@ -30,8 +29,7 @@ namespace norvinex
         /// </summary>
         public async Task<LocalNotification> GetNotificationAsync(string box_id)
         {
-            var notification = await database.Table<LocalNotification>().Where(i => i.boxID == box_id).FirstOrDefaultAsync();
-            return notification;
+            return await database.Table<LocalNotification>().Where(i => i.boxID == box_id).FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -43,20 +41,17 @@ namespace norvinex
 
             if (localNotification.ID != 0)
             {
-                int count = await database.UpdateAsync(localNotification);
-                return count;
+                return await database.UpdateAsync(localNotification);
             }
             else
             {
-                int count = await database.InsertAsync(localNotification);
-                return count;
+                return await database.InsertAsync(localNotification);
             }
         }
 
         public async Task<int> DeleteNotificationAsync(LocalNotification localNotification)
         {
-            int count = await database.DeleteAsync(localNotification);
-            return count;
+            return await database.DeleteAsync(localNotification);
         }
 
         /// <summary>
@@ -65,19 +60,14 @@ namespace norvinex
         /// <returns>Count</returns>
         public async Task<int> SetAllToExpiredAsync()
         {
-            List<LocalNotification> updated;
-
-
             List<LocalNotification> notifications = await database.Table<LocalNotification>().ToListAsync();
-            updated = notifications;
 
-            updated.ForEach(notification =>
+            notifications.ForEach(notification =>
             {
                 notification.isValid = false;
             });
 
-            var value = await database.UpdateAllAsync(updated);
-            return value;
+            return await database.UpdateAllAsync(notifications);
 
         }
     }

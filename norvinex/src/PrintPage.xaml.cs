@@ -28,9 +28,7 @@ namespace norvinex
 
 		void PrintMyBoxes (object sender, EventArgs e)
 		{
-			User user = new User ();
-
-			user = App.context.GetCurrentUser ();
+			User user = App.context.GetCurrentUser ();
 
 			List<Box> myListOfBoxes = new List<Box> ();
 

@@ -72,8 +72,7 @@ namespace norvinex
 			modifiedUser.name = nameEntry.Text;
 			modifiedUser.password = passwordEntry.Text;
 			modifiedUser.repeatPassword = repeatPasswordEntry.Text;
-			bool detailsValid = AreDetailsValid(modifiedUser);
-			if (detailsValid == true)
+			if (AreDetailsValid(modifiedUser))
 			{
 				modifiedUser.password = App.Hash(modifiedUser.password);
 				modifiedUser.repeatPassword = App.Hash(modifiedUser.repeatPassword);
@@ -169,7 +168,7 @@ namespace norvinex
 					});
 					// The user document is deleted even if some of the box deletions did not
 					// succeed.
-					var response = Constants.client.Delete<User>(user.id, d => d.Index(Constants.usersIndex));
+					Constants.client.Delete<User>(user.id, d => d.Index(Constants.usersIndex));
 				}
 				return t.Result;
 			});

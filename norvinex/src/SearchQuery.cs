@@ -49,9 +49,7 @@ namespace norvinex
                 {
                     foreach (IHit<Box> hit in results.Hits)
                     {
-                        Box b = new Box();
-                        b = hit.Source;
-                        boxes.Add(b);
+                        boxes.Add(hit.Source);
                     }
                 }
             }

@@ -44,13 +44,11 @@ namespace norvinex
 			if (termsAccepted) {
 				// generating uuid and create a new user
 				newId = Guid.NewGuid ().ToString ();
-				User newUser = new User { id = newId, name = nameEntry.Text.ToString(), email = emailEntry.Text.ToString(), password = App.Hash(passwordEntry.Text.ToString()), repeatPassword = App.Hash(repeatPasswordEntry.Text.ToString()) };
+				User newUser = new User { id = newId, name = nameEntry.Text, email = emailEntry.Text, password = App.Hash(passwordEntry.Text), repeatPassword = App.Hash(repeatPasswordEntry.Text) };
 
 
 				// Signup new user
-				bool result = newUser.Save();
-
-				if (result) {
+				if (newUser.Save()) {
 					// set new stored credentials
 					ICredentialsService credentialService = DependencyService.Get<ICredentialsService> ();
 					if (credentialService.DoCredentialsExist ()) {
@@ -70,9 +68,7 @@ namespace norvinex
 
 		protected async void OnSignUpButtonClicked (object sender, EventArgs e)
 		{
-			bool isValid = AreDetailsValid();
-
-			if (isValid)
+			if (AreDetailsValid())
 			{
 				 await Navigation.PushAsync(new TermsPage(this));
 			}
@@ -193,9 +189,7 @@ namespace norvinex
 			else {
 				// error
 				Console.WriteLine (createResponse);
-				string successMessage = DependencyService.Get<ILocalization> ().GetTranslatedText ("signUpPageUserNotAddedText");
-			
-				messageLabel.Text = successMessage;
+				messageLabel.Text = DependencyService.Get<ILocalization> ().GetTranslatedText ("signUpPageUserNotAddedText");
 			}
 		}
 
