@@ -145,7 +145,7 @@ namespace norvinex
 
         public string Hash(string password)
         {
-            password += "12dhyu75etp84";
+            password += App.salt;
             byte[] encodedPassword = new UTF8Encoding().GetBytes(password);
 
             byte[] hash;

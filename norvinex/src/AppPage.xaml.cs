@@ -42,7 +42,6 @@ namespace norvinex
 			titleLabel.Text = DependencyService.Get<ILocalization>().GetTranslatedText("newAppTitle");
 			textLabel.Text = DependencyService.Get<ILocalization>().GetTranslatedText("newAppText");
 			subtextLabel.Text = DependencyService.Get<ILocalization>().GetTranslatedText("newAppSubtext");
-			subtextLabel.Text = DependencyService.Get<ILocalization>().GetTranslatedText("newAppSubtext");
 			downloadNewApp.Text = DependencyService.Get<ILocalization>().GetTranslatedText("downloadNewApp");
 			backButton.Text = "← " + DependencyService.Get<ILocalization>().GetTranslatedText("back");
 
